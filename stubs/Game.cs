@@ -69,7 +69,6 @@ public sealed class Piece : MonoBehaviour
     {
         public ItemDrop m_resItem;
         public int m_amount;
-        public int m_amountPerLevel;
         public bool m_recover;
     }
 
@@ -162,7 +161,6 @@ public sealed class Inventory
 
     public bool RemoveItem(ItemDrop.ItemData item, int amount)
     {
-        if (!m_inventory.Contains(item)) return false;
         item.m_stack -= Mathf.Min(item.m_stack, amount);
         if (item.m_stack == 0) m_inventory.Remove(item);
         return true;

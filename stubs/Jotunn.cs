@@ -37,14 +37,12 @@ namespace Jotunn.Configs
     {
         public string Item;
         public int Amount;
-        public int AmountPerLevel;
         public bool Recover;
 
         public RequirementConfig(string item, int amount, int amountPerLevel, bool recover)
         {
             Item = item;
             Amount = amount;
-            AmountPerLevel = amountPerLevel;
             Recover = recover;
         }
     }
@@ -88,7 +86,6 @@ namespace Jotunn.Entities
             {
                 m_resItem = ObjectDB.instance.GetItemPrefab(r.Item)?.GetComponent<ItemDrop>(),
                 m_amount = r.Amount,
-                m_amountPerLevel = r.AmountPerLevel,
                 m_recover = r.Recover,
             }).ToArray();
         }
