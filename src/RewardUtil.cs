@@ -35,7 +35,12 @@ namespace DalnoRa
                 Vector3 dir = player.transform.forward * (1.0f + index * 0.15f) + Vector3.up * 0.8f;
                 var obj = Object.Instantiate(prefab, player.transform.position + dir, Quaternion.identity);
                 var newDrop = obj.GetComponent<ItemDrop>();
-                if (newDrop != null) newDrop.m_itemData.m_stack = stack;
+                if (newDrop != null)
+                {
+                    newDrop.m_itemData.m_stack = stack;
+                    // Saves the stack to the drop's ZDO, so other clients and a reload see it.
+                    newDrop.Save();
+                }
                 remaining -= stack;
                 index++;
             }

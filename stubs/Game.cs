@@ -114,6 +114,11 @@ public sealed class ItemDrop : MonoBehaviour
 
     public ItemData m_itemData = new ItemData();
 
+    /// <summary>
+    /// Writes the stack to the drop's ZDO, which is what another client or a reload reads.
+    /// </summary>
+    public void Save() => GetComponent<ZNetView>().GetZDO().Set("stack", m_itemData.m_stack);
+
     internal override Component Copy()
     {
         var copy = (ItemDrop)base.Copy();
@@ -256,6 +261,7 @@ public static class GameStandIn
         foreach (var name in names.Split(' '))
         {
             var prefab = new GameObject(name);
+            prefab.AddComponent<ZNetView>();
             prefab.AddComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize = maxStack;
             ObjectDB.instance.m_items.Add(prefab);
         }

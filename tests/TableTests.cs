@@ -82,10 +82,11 @@ namespace DalnoRa.Tests
             return player.GetInventory().GetAllItems().Select(i => $"{i.m_dropPrefab.name} {i.m_stack}").ToArray();
         }
 
+        // The stacks as another client or a reload sees them: the drop's saved stack, else the prefab's 1.
         private static int[] Ground(string item)
         {
             return UnityEngine.Object.FindObjectsOfType<ItemDrop>().Where(d => d.gameObject.name == item)
-                .Select(d => d.m_itemData.m_stack).ToArray();
+                .Select(d => d.GetComponent<ZNetView>().GetZDO().GetInt("stack", 1)).ToArray();
         }
 
         [Fact]
