@@ -73,7 +73,7 @@ namespace DalnoRa
         /// is only logged and skipped. The same prefab may appear in the offering and the reward of
         /// a stage, because removal happens before rewards are given.
         /// </summary>
-        private static readonly Dictionary<int, TreasureQuest> Q = new Dictionary<int, TreasureQuest>
+        private static readonly Dictionary<int, TreasureQuest> Quests = new Dictionary<int, TreasureQuest>
         {
             { 1, new TreasureQuest
                 {
@@ -257,7 +257,7 @@ namespace DalnoRa
         public static TreasureQuest Get(int stage)
         {
             TreasureQuest quest;
-            return Q.TryGetValue(stage, out quest) ? quest : null;
+            return Quests.TryGetValue(stage, out quest) ? quest : null;
         }
     }
 }
