@@ -39,7 +39,7 @@ namespace DalnoRa
             // Registration must wait for vanilla prefabs because the table is a clone of the
             // cartography table.
             PrefabManager.OnVanillaPrefabsAvailable += RegisterContent;
-            Logger.LogInfo("DalnoRa 1.0.5 loading.");
+            Logger.LogInfo($"{PluginName} {PluginVersion} loading.");
         }
 
         private void RegisterContent()
@@ -48,7 +48,7 @@ namespace DalnoRa
             {
                 RegisterTable();
                 RegisterLocalization();
-                Logger.LogInfo("DalnoRa registered.");
+                Logger.LogInfo($"{PluginName} registered.");
             }
             catch (System.Exception ex)
             {
