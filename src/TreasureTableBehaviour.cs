@@ -293,8 +293,7 @@ namespace DalnoRa
             if (Player.m_localPlayer == null) return "";
             try
             {
-                long id = Player.m_localPlayer.GetPlayerID();
-                return id.ToString();
+                return Player.m_localPlayer.GetPlayerID().ToString();
             }
             catch
             {
