@@ -32,8 +32,8 @@ namespace DalnoRa
                 int stack = Mathf.Min(maxStack, remaining);
                 // Each further stack spawns 0.15 further forward so the drops do not pile up at
                 // one point.
-                Vector3 dir = player.transform.forward * (1.0f + index * 0.15f) + Vector3.up * 0.8f;
-                var obj = Object.Instantiate(prefab, player.transform.position + dir, Quaternion.identity);
+                Vector3 offset = player.transform.forward * (1.0f + index * 0.15f) + Vector3.up * 0.8f;
+                var obj = Object.Instantiate(prefab, player.transform.position + offset, Quaternion.identity);
                 var newDrop = obj.GetComponent<ItemDrop>();
                 if (newDrop != null)
                 {
